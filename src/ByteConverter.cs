@@ -62,7 +62,7 @@ namespace NorraTia
                 case 2:
                     return (float)BitConverter.ToInt16(Shuffle(v), 0);
                 case 4:
-                    return (float)BitConverter.ToSingle(v, 0);
+                    return (float)BitConverter.ToSingle(Shuffle(v), 0);
                 default:
                     return null;
             }

@@ -122,7 +122,7 @@ namespace NorraTia
 
         private void cComboBoxSerialPorts_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            NorraTia.Properties.Settings.Default.SelectedCom = SerialPortName;
+            NorraTia.Properties.Settings.Default.LastSelectedCom = SerialPortName;
             UpdateInterface();
         }
         public string SerialPortName

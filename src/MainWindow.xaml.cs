@@ -22,7 +22,7 @@ namespace NorraTia
         /// Routes everything to the console box. Tags are ignored, Mask always reads 0 and discards
         /// writes, and WriteLineIf always evaluates and writes its text.
         /// </summary>
-        class ConsoleLogger : ILogger, ISimpleLogger
+        internal class ConsoleLogger : ILogger, ISimpleLogger
         {
             private ConsoleTextBox _tb;
             public const string NAME = "Console";
@@ -109,48 +109,6 @@ namespace NorraTia
                 MessageBox.Show(text, "Core error", MessageBoxButton.OK, MessageBoxImage.Error);
             _log.WriteLine("ERROR: " + text);
         }
-
-        #region USBS_FW_FLASH_FUNCTIONS
-
-        private const string NUCLEOFWFILENAME = "idl-fw.bin";
-        private const string NUCLEODRIVENAMEPREFIX = "NODE_F411"; //will search drives for this prefix
-
-
-        /// <summary>
-        /// Returns the root (for example "E:\") of the first drive whose label starts with
-        /// NUCLEODRIVENAMEPREFIX and that holds DETAILS.TXT, or null if there is none.
-        /// </summary>
-        private string FindNucleoDrive()
-        {
-            foreach (var s in DriveInfo.GetDrives())
-            {
-                string name;
-                try
-                {
-                    // Reading the label throws for drives that are not ready, such as an empty
-                    // card reader, so such drives are skipped.
-                    name = s.VolumeLabel;
-                }  
-                catch  
-                {
-                    name = null;
-                }
-
-                if (name == null || !name.StartsWith(NUCLEODRIVENAMEPREFIX))
-                    continue;
-                // The root string already ends with a separator, giving for example
-                // "E:\DETAILS.TXT".
-                var detailspath = s.RootDirectory?.ToString() + "DETAILS.TXT";
-                if (!File.Exists(detailspath))
-                    continue;
-
-                _log.WriteLine("Nucleo found at '" + s.Name + "' (" + s.VolumeLabel + ")");
-                _log.WriteLine(File.ReadAllText(detailspath).Trim(new char[] { ' ', '\r', '\n', '\t' }));
-                return s.RootDirectory.ToString();
-            }
-            return null;
-        }
-        #endregion USBS_FW_FLASH_FUNCTIONS
 
         Process emd_process;
 
