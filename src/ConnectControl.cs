@@ -123,6 +123,7 @@ namespace NorraTia
         private void cComboBoxSerialPorts_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             NorraTia.Properties.Settings.Default.LastSelectedCom = SerialPortName;
+            NorraTia.Properties.Settings.Default.DefStringBaud = _devstr.SaveToString();
             UpdateInterface();
         }
         public string SerialPortName

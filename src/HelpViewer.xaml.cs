@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Packaging;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Xps.Packaging;
 
@@ -19,6 +20,21 @@ namespace NorraTia
         public HelpViewer()
         {
             InitializeComponent();
+
+            //埋め込みのリリースノートを一時ファイルに書き出す
+            tempFile = Path.GetTempFileName();
+            using (Stream res = Assembly.GetExecutingAssembly().GetManifestResourceStream("NorraTia.ReleaseNotes.xps"))
+            using (FileStream fs = File.Create(tempFile))
+            {
+                res.CopyTo(fs);
+            }
+
+            //パッケージを登録して XPS ドキュメントを開く
+            Uri packageUri = new Uri(tempFile);
+            Package package = Package.Open(tempFile, FileMode.Open, FileAccess.Read);
+            PackageStore.AddPackage(packageUri, package);
+            helpXpsDoc = new XpsDocument(package, CompressionOption.Maximum, packageUri.AbsoluteUri);
+            helpDoc.Document = helpXpsDoc.GetFixedDocumentSequence();
         }
 
         //一時ファイルを削除するメソッド

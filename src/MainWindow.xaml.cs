@@ -148,7 +148,7 @@ namespace NorraTia
 
             cEMDText.Text = FileName;
             emd_fw_file = FileName;
-            cButtonFlashEMD.IsEnabled = false;
+            cButtonFlashEMD.IsEnabled = true;
 
 
         }

@@ -50,6 +50,7 @@ namespace NorraTia
             cTextId.Text = _cfg.Id;
             cButtonOpenClose.IsEnabled = _fw.IsOpened;
             cButtonSettings.IsEnabled = _cfg.Drv == null;
+            cButtonStart.IsEnabled = _cfg.Drv != null && !_cfg.IsRunning;
             cButtonStop.IsEnabled = _cfg.Drv != null && _cfg.IsRunning;
             if (_fw.IsOpened)
             {

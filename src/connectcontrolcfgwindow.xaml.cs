@@ -224,6 +224,8 @@ namespace NorraTia
 
         private void cButtonOk_Click(object sender, RoutedEventArgs e)
         {
+            if (_cfg == null && SelectedBoardInfo != null)
+                Properties.Settings.Default.LastSelectedBoard = SelectedBoardInfo.Name;
             this.DialogResult = true;
             this.Close();
         }
