@@ -262,7 +262,7 @@ namespace NorraTia
                 case BoardCfgControl.UpdateBoardCfgControlAction.Settings:
                     _core.Cfgs.Remove(cfg);  //remove while editing so do not need to compare it with the just edited settings
                     ConnectControlCfgWindow cfgwind = new ConnectControlCfgWindow();
-                    cfgwind.Set(cfg, _core.Cfgs);
+                    cfgwind.Set(cfg, _core.Cfgs, _core.Log);
                     if (cfgwind.ShowDialog() == true)
                     {
                         _core.Cfgs.Add(cfgwind.CreateCfg());

@@ -222,10 +222,11 @@ namespace NorraTia
         }
 
         /// <summary>
-        /// Close the csv file stream writer
+        /// Stop the refresh timer and close the csv file stream writer
         /// </summary>
         public void OnClosingControl()
         {
+            _timer.Stop();
             // Must run when the control closes, so buffered rows are written out.
             if (_logfile != null)
             {

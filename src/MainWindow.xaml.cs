@@ -260,12 +260,13 @@ namespace NorraTia
                 // Blocks the UI thread until the script ends. UseShellExecute must be false for
                 // CreateNoWindow to apply.
                 p.WaitForExit();
+                int exitcode = p.ExitCode;
+                p.Close();
                 // A nonzero exit code is the only failure signal; the script's output is not read.
-                if (p.ExitCode != 0)
+                if (exitcode != 0)
                     throw new Exception("Please check Troubleshooting page for Flash Atmel");
 
                 _log.WriteLine("EMD firmware download to Atmel is complete. Flashed file: " + fwarg);
-                p.Close();
             }
             catch (Exception ex)
             {

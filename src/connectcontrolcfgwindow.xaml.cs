@@ -135,10 +135,11 @@ namespace NorraTia
         /// before SelectedIndex, because the selection can run UpdateBoard, which checks _cfg to
         /// choose the edit branch.
         /// </summary>
-        public void Set(BoardCfg cfg, BoardCfgCollection cfgs)
+        public void Set(BoardCfg cfg, BoardCfgCollection cfgs, ILogger log)
         {
             _currentdrv = null;
             _cfgs = cfgs;
+            _log = log;
             _cfg = cfg;
             this.Title = "Edit Sensor Board Settings";
             cComboBoxBoards.Items.Add(_cfg.Info);
@@ -294,6 +295,7 @@ namespace NorraTia
 
             // Cleared so that only the properties of the newly selected board set them again.
             is_press_cb = null;
+            odr_cb = null;
             is_gyro = false;
             is_accel = false;
 
