@@ -39,11 +39,11 @@ namespace NorraTia
             switch (v.Length)
             {
                 case 1:
-                    return (long)v[0];
+                    return v[0];
                 case 2:
-                    return (long)BitConverter.ToInt16(Shuffle(v), 0);
+                    return BitConverter.ToInt16(Shuffle(v), 0);
                 case 4:
-                    return (long)BitConverter.ToInt32(Shuffle(v), 0);
+                    return BitConverter.ToInt32(Shuffle(v), 0);
                 default:
                     return 0;
             }
@@ -58,11 +58,11 @@ namespace NorraTia
             switch (v.Length)
             {
                 case 1:
-                    return (float)v[0];
+                    return v[0];
                 case 2:
-                    return (float)BitConverter.ToInt16(Shuffle(v), 0);
+                    return BitConverter.ToInt16(Shuffle(v), 0);
                 case 4:
-                    return (float)BitConverter.ToSingle(Shuffle(v), 0);
+                    return BitConverter.ToSingle(Shuffle(v), 0);
                 default:
                     return null;
             }
@@ -90,12 +90,12 @@ namespace NorraTia
 
         public byte[] ToByte(byte v)
         {
-            return ToByte((long)v, 1);
+            return ToByte(v, 1);
         }
 
         public byte[] ToByte(ushort v)
         {
-            return ToByte((long)v, 2);
+            return ToByte(v, 2);
         }
 
         /// <summary>
@@ -103,17 +103,17 @@ namespace NorraTia
         /// </summary>
         public byte[] ToByte(short v)
         {
-            return ToByte((long)v, 2);
+            return ToByte(v, 2);
         }
 
         public byte[] ToByte(uint v)
         {
-            return ToByte((long)v, 4);
+            return ToByte(v, 4);
         }
 
         public byte[] ToByte(int v)
         {
-            return ToByte((long)v, 4);
+            return ToByte(v, 4);
         }
     }
 
