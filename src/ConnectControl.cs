@@ -155,7 +155,6 @@ namespace NorraTia
                 cButtonAddConfiguration.IsEnabled = false;
             }
             UpdateCfgs(false);
-            DevString dev = new DevString();
             using (var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\"")) //get the USB ports, not the wireless ones or the fake ones
             {
                 string[] validports = System.IO.Ports.SerialPort.GetPortNames(); //get active serial ports
@@ -171,8 +170,7 @@ namespace NorraTia
                         if (obj["Caption"].ToString().Contains(port + ")"))
                         {
                             cComboBoxSerialPorts.Items.Add(port);
-                            dev = new DevString() { Name = port };
-                            _devstr.Add(dev);
+                            _devstr.Add(new DevString() { Name = port });
                             break;
                         }
                     }

@@ -155,7 +155,7 @@ namespace NorraTia
             {
 
                 //if too many data points, delete oldest
-                if((_sensordata.Count > MAXLISTSIZE))
+                if(_sensordata.Count > MAXLISTSIZE)
                     _sensordata.RemoveAt(0);
             
                 _sensordata.Add(data);

@@ -144,10 +144,8 @@ namespace NorraTia
             if (dlg.ShowDialog() != true)  //cancel
                 return;
 
-            string FileName = dlg.FileName;
-
-            cEMDText.Text = FileName;
-            emd_fw_file = FileName;
+            cEMDText.Text = dlg.FileName;
+            emd_fw_file = dlg.FileName;
             cButtonFlashEMD.IsEnabled = true;
 
 

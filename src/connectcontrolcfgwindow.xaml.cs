@@ -118,10 +118,10 @@ namespace NorraTia
             {
                 // Reselects the last chosen board and falls back to the first entry when it is not
                 // in the list.
-                var ok = boards.Find(Properties.Settings.Default.LastSelectedBoard);
-                if (ok != null)
+                var lastboard = boards.Find(Properties.Settings.Default.LastSelectedBoard);
+                if (lastboard != null)
                 {
-                    cComboBoxBoards.SelectedItem = ok;
+                    cComboBoxBoards.SelectedItem = lastboard;
                 }
                 else
                 {
